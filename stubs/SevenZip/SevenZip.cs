@@ -1,7 +1,7 @@
 /*
  * Stand-in for the SevenZip wrapper library of native 7-Zip: only the members that Archivers calls,
- * handing the real work to the 7zz program of Debian's 7zip package. It loads no native library, and
- * the constructors' bool and options arguments are taken and unused.
+ * handing the real work to the 7zz program of Debian's 7zip package. It loads no native library and
+ * always writes 7z; the format, config, flags, bool and options arguments are taken and unused.
  */
 using System.Diagnostics;
 using System.Text;
@@ -31,11 +31,13 @@ public record ArchiveEntry(int Index, string Path, bool IsDirectory);
 public class ArchiveWriter : IDisposable
 {
     private readonly string _folder = Directory.CreateTempSubdirectory().FullName;
+    private readonly string _archive;
     private readonly List<string> _paths = [];
     private readonly Stream _stream;
 
     public ArchiveWriter(ArchiveFormat format, Stream stream, bool leaveOpen, object options, ArchiveConfig config)
     {
+        _archive = _folder + ".7z";
         _stream = stream;
     }
 
@@ -53,15 +55,15 @@ public class ArchiveWriter : IDisposable
     public void Compress(CompressProperties properties)
     {
         SevenZipTool.Run(_folder, Stream.Null, ["a", "-t7z", $"-m0={properties.CompressionMethod}",
-            $"-mx={(int)properties.CompressionLevel}", _folder + ".7z", "--", .. _paths]);
-        using var archive = File.OpenRead(_folder + ".7z");
+            $"-mx={(int)properties.CompressionLevel}", _archive, "--", .. _paths]);
+        using var archive = File.OpenRead(_archive);
         archive.CopyTo(_stream);
     }
 
     public void Dispose()
     {
         Directory.Delete(_folder, true);
-        File.Delete(_folder + ".7z");
+        File.Delete(_archive);
     }
 }
 
@@ -85,9 +87,13 @@ public class ArchiveReader : IDisposable
             foreach (string line in Encoding.UTF8.GetString(listing.ToArray()).Split('\n'))
             {
                 if (line.StartsWith("Path = "))
-                    path = line[7..];
+                {
+                    path = line["Path = ".Length..];
+                }
                 else if (line.StartsWith("Attributes = "))
-                    Entries.Add(new ArchiveEntry(Entries.Count, path, line[13..].StartsWith('D')));
+                {
+                    Entries.Add(new ArchiveEntry(Entries.Count, path, line["Attributes = ".Length..].StartsWith('D')));
+                }
             }
         }
         catch
@@ -124,6 +130,8 @@ internal static class SevenZipTool
         process.StandardOutput.BaseStream.CopyTo(output);
         process.WaitForExit();
         if (process.ExitCode != 0)
+        {
             throw new InvalidOperationException($"7zz exited with {process.ExitCode}: {error.Result}");
+        }
     }
 }

@@ -42,7 +42,7 @@ public class SevenZipSimpleArchiverTests
     }
 
     [Fact]
-    public async Task CancelledTokenThrowsBeforeAnyWork()
+    public async Task CancelledTokenMakesBothMethodsThrow()
     {
         var token = new CancellationToken(true);
 
