@@ -19,12 +19,12 @@ public class SevenZipSimpleArchiver : ISevenZipArchiver
 
 
     /// <summary>
-    /// Runs once before first use; an exception from GetDefaultLibraryName surfaces as a
+    /// Runs once before first use; an exception from GetDefaultLibraryPath surfaces as a
     /// TypeInitializationException and the type stays unusable.
     /// </summary>
     static SevenZipSimpleArchiver()
     {
-        NativeLibraryPath = GetDefaultLibraryName();
+        NativeLibraryPath = GetDefaultLibraryPath();
         _config = new ArchiveConfig()
         {
             NativeLibraryPath = NativeLibraryPath
@@ -99,7 +99,7 @@ public class SevenZipSimpleArchiver : ISevenZipArchiver
     /// Resolves the native library under runtimes beside the application: 7z.dll for win-x64, 7z.so
     /// for linux-x64.
     /// </summary>
-    private static string GetDefaultLibraryName()
+    private static string GetDefaultLibraryPath()
     {
         if (!Environment.Is64BitProcess)
         {
